@@ -103,7 +103,7 @@ public class Plugin : BaseUnityPlugin
         Log.LogInfo($"Loaded {_newCameraMaterialList.Count} materials.");
 
         // The prefab may not be registered yet when our bundle finishes; in that case retry on
-        // every later bundle load.
+        // every later bundle load until it is.
         if (Evaisa.PeakThings.PeakThings.Instance.prefabs.TryGetValue("CamcorderItem", out var prefab) && prefab is not null)
         {
             Log.LogInfo("Replacing the prefab's material RIGHT NOW!");
@@ -112,16 +112,18 @@ public class Plugin : BaseUnityPlugin
         else
         {
             Log.LogInfo("Waiting for the prefab to load...");
-            // This handler is never removed and fires for each subsequent bundle, so
-            // ReplaceCameraMaterials can run more than once on the same prefab.
-            BundleLoader.OnBundleLoaded += delegate(PeakBundle bundle)
+            // The handler removes itself once it has patched the prefab, so that runs only once.
+            Action<PeakBundle> handler = null;
+            handler = delegate(PeakBundle bundle)
             {
                 if (Evaisa.PeakThings.PeakThings.Instance.prefabs.TryGetValue("CamcorderItem", out prefab) && prefab is not null)
                 {
                     Log.LogInfo("Replacing the prefab's material RIGHT NOW!");
                     ReplaceCameraMaterials(prefab);
+                    BundleLoader.OnBundleLoaded -= handler;
                 }
             };
+            BundleLoader.OnBundleLoaded += handler;
         }
     }
 

@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 using BepInEx.Logging;
 using Evaisa.PeakThings.MonoBehaviours;
 using HarmonyLib;
-using Photon.Pun;
-using Photon.Realtime;
 using UnityEngine;
 
 namespace PeakThingsCameraMaterialPatch.Patchers;

@@ -1,0 +1,6 @@
+// Stand-in for the game's Photon clean-up component: the plug-in only adds it.
+using UnityEngine;
+
+namespace Peak;
+
+public class PhotonCleanupHelper : MonoBehaviour { }

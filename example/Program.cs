@@ -21,6 +21,7 @@ Console.WriteLine($"Masks after the scene load: opaque 0x{(int)rendererData.opaq
 
 var textures = new List<Texture>();
 string Label(Texture texture) => textures.Contains(texture) ? $"texture #{textures.IndexOf(texture) + 1}" : "another texture";
+Color Tint(Component blip) => blip.transform.parent.GetComponent<Renderer>().material.GetColor("_Tint");
 for (int number = 1; number <= 2; number++)
 {
     var camera = UnityEngine.Object.Instantiate(PeakThings.Instance.prefabs["CamcorderItem"]);
@@ -37,15 +38,15 @@ for (int number = 1; number <= 2; number++)
 
     var lamp = body.GetChild(4).GetChild(0).GetChild(0).GetChild(0).gameObject;
     lamp.SetActive(false);
-    Console.WriteLine($"  Record Lamp off: tint {lamp.transform.parent.GetComponent<Renderer>().material.GetColor("_Tint")}");
+    Console.WriteLine($"  Record Lamp off: tint {Tint(lamp.transform)}");
     lamp.SetActive(true);
-    Console.WriteLine($"  Record Lamp on: tint {lamp.transform.parent.GetComponent<Renderer>().material.GetColor("_Tint")}");
+    Console.WriteLine($"  Record Lamp on: tint {Tint(lamp.transform)}");
 
     var findMe = body.GetChild(0).GetChild(1).GetChild(0).GetChild(0).GetComponent<Light>();
     foreach (var on in new[] { true, false })
     {
         findMe.enabled = on;
         camera.BroadcastMessage("Update");
-        Console.WriteLine($"  Findme light {(on ? "on" : "off")}: tint {findMe.transform.parent.GetComponent<Renderer>().material.GetColor("_Tint")}");
+        Console.WriteLine($"  Findme light {(on ? "on" : "off")}: tint {Tint(findMe)}");
     }
 }

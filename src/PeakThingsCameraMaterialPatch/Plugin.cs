@@ -3,8 +3,6 @@ using System;
 using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Logging;
-using BepInEx.Preloader.Core.Patching;
-using Evaisa.PeakThings.MonoBehaviours;
 using HarmonyLib;
 using PEAKLib.Core;
 using Peak;
@@ -12,7 +10,6 @@ using pworld.Scripts.Extensions;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
-using VideoCamera = Evaisa.PeakThings.MonoBehaviours.VideoCamera;
 
 namespace PeakThingsCameraMaterialPatch;
 

@@ -1,6 +1,3 @@
-using System;
-using System.Runtime.CompilerServices;
-using BepInEx.Logging;
 using Evaisa.PeakThings.MonoBehaviours;
 using HarmonyLib;
 using UnityEngine;

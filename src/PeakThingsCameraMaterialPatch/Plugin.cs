@@ -51,7 +51,7 @@ public class Plugin : BaseUnityPlugin
     /// Runs on every scene load because renderer data assets can be loaded per scene; setting bit
     /// 28 is idempotent, so repeat calls change nothing.
     /// </summary>
-    void UpdateLayers(Scene arg0, LoadSceneMode arg1)
+    void UpdateLayers(Scene scene, LoadSceneMode mode)
     {
         var renderers = Resources.FindObjectsOfTypeAll<UniversalRendererData>();
         foreach (var r in renderers)
@@ -87,15 +87,15 @@ public class Plugin : BaseUnityPlugin
     /// <summary>
     /// Dictionary.Add throws on a duplicate key, so this must run only once per process.
     /// </summary>
-    void LoadCameraFixMaterials(PeakBundle obj)
+    void LoadCameraFixMaterials(PeakBundle cameraFixBundle)
     {
-        _newCameraMaterialList.Add("Mat.3", LoadMaterial(obj, "NewCameraBody.mat"));
-        _newCameraMaterialList.Add("Mat.2", LoadMaterial(obj, "NewCameraFrame.mat"));
-        _newCameraMaterialList.Add("Mat.5", LoadMaterial(obj, "NewCameraRecord.mat"));
-        _newCameraMaterialList.Add("Mat", LoadMaterial(obj, "NewCameraLens.mat"));
-        _newCameraMaterialList.Add("Mat.4", LoadMaterial(obj, "NewCameraFlash.mat"));
-        _newCameraMaterialList.Add("FindMeLight", LoadMaterial(obj, "NewCameraFindMe.mat"));
-        _newCameraMaterialList.Add("_ScreenMat", LoadMaterial(obj, "NewCameraViewfinder.mat"));
+        _newCameraMaterialList.Add("Mat.3", LoadMaterial(cameraFixBundle, "NewCameraBody.mat"));
+        _newCameraMaterialList.Add("Mat.2", LoadMaterial(cameraFixBundle, "NewCameraFrame.mat"));
+        _newCameraMaterialList.Add("Mat.5", LoadMaterial(cameraFixBundle, "NewCameraRecord.mat"));
+        _newCameraMaterialList.Add("Mat", LoadMaterial(cameraFixBundle, "NewCameraLens.mat"));
+        _newCameraMaterialList.Add("Mat.4", LoadMaterial(cameraFixBundle, "NewCameraFlash.mat"));
+        _newCameraMaterialList.Add("FindMeLight", LoadMaterial(cameraFixBundle, "NewCameraFindMe.mat"));
+        _newCameraMaterialList.Add("_ScreenMat", LoadMaterial(cameraFixBundle, "NewCameraViewfinder.mat"));
         
         Log.LogInfo($"Loaded {_newCameraMaterialList.Count} materials.");
 

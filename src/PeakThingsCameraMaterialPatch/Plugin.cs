@@ -41,8 +41,7 @@ public class Plugin : BaseUnityPlugin
     {
         Log = Logger;
         BundleLoader.LoadBundleWithName(this, "camerafix.peakbundle", LoadCameraFixMaterials);
-        Harmony _harmony = new Harmony(Id);
-        _harmony.PatchAll(typeof(PeakThingsCameraMaterialPatch.Patchers.CameraPatcher));
+        new Harmony(Id).PatchAll(typeof(PeakThingsCameraMaterialPatch.Patchers.CameraPatcher));
         SceneManager.sceneLoaded += UpdateLayers;
         Log.LogInfo($"Plugin {Name} is loaded!");
     }
@@ -58,16 +57,16 @@ public class Plugin : BaseUnityPlugin
         {
             // Layer 28 must be in the opaque, transparent and prepass masks, otherwise objects on
             // that layer are skipped by those passes.
-            if (((int)r.opaqueLayerMask & (1<<28)) == 0)
+            if ((r.opaqueLayerMask & (1<<28)) == 0)
             {
                 r.opaqueLayerMask = r.opaqueLayerMask | (1 << 28);
             }
-            if (((int)r.transparentLayerMask & (1<<28)) == 0)
+            if ((r.transparentLayerMask & (1<<28)) == 0)
             {
                 r.transparentLayerMask = r.transparentLayerMask | (1 << 28);
             }
             
-            if (((int)r.prepassLayerMask & (1<<28)) == 0)
+            if ((r.prepassLayerMask & (1<<28)) == 0)
             {
                 r.prepassLayerMask = r.prepassLayerMask | (1 << 28);
             }
